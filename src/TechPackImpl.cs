@@ -671,12 +671,10 @@ namespace BelneVel.TechPackageServices
 		// ist.
 		public bool IsEnabled(string tpName)
 		{
-			// Reads the field, not RegTechPackNode, so this returns false until the node has been
-			// opened once; EnabledTPs opens it through AvailableTPs first. The registry value must
-			// be a DWORD, otherwise the cast throws. Windows matches value names
-			// case-insensitively, so upper-cased names still find their value.
+			// The registry value must be a DWORD, otherwise the cast throws. Windows matches value
+			// names case-insensitively, so upper-cased names still find their value.
 			return tpName != string.Empty &&
-				techPackNode != null &&
+				RegTechPackNode != null &&
 				((int)RegTechPackNode.GetValue(tpName) > 0);
 		}
 
@@ -734,9 +732,7 @@ namespace BelneVel.TechPackageServices
 			if (TechPackages != null)
 			{
 				string allTPCommands = TechPackages.GetCommandList(tpName, group); // ist ein aneinandergereihter CRLF-String
-				// Splits on '\n' only, so each entry except the last keeps its '\r': "A\r\nB"
-				// gives "A\r" and "B".
-				cmds = allTPCommands.Split('\n');
+				cmds = allTPCommands.Split(new string[] { "\r\n" }, StringSplitOptions.None);
 			}
 			return cmds;
 		}

@@ -35,7 +35,7 @@ namespace BelneVel.TechPackageServices
 			                   				new CommandItem((short)INLINEFORM_MP.ToggleOnlineOpt, new CommandItem.CommandDelegate(ToggleOnlineOpt))
 			                   		});
 			
-			techpackCommands = new CommandMap();
+			techpackCommands = new TechPackCmdMap();
 			techpackCommands.AddRange(new CommandItem[] {
 			                   				new CommandItem((short)TECHPACK_MP.CommandReplace, new CommandItem.CommandDelegate(CommandReplace)),
 			                   				new CommandItem((short)TECHPACK_MP.TechPackInvoke, new CommandItem.CommandDelegate(TechPackInvoke))
