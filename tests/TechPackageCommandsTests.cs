@@ -22,10 +22,13 @@ public class TechPackageCommandsTests
 		technology.CreateSubKey("TPMP").SetValue("ARCTECH", "ARCTECH|1;ARCTECH|2");
 		Registry.LocalMachine.CreateSubKey(Root + "\\StatKeyBar").SetValue("Default", "ARCTECH;STANDARD");
 		Host host = new Host();
-		host.PlugIn.Connect(host.Model);
 		if (initialize)
 		{
-			host.PlugIn.Initialize();
+			host.Start();
+		}
+		else
+		{
+			host.PlugIn.Connect(host.Model);
 		}
 		host.TechPackage.Calls.Clear();
 		return host;
