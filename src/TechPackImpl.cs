@@ -306,6 +306,7 @@ namespace BelneVel.TechPackageServices
 				if (node != null)
 				{
 					defaultKeyBar = node.GetValue("Default", "").ToString();
+					node.Close();
 				}
 				return defaultKeyBar;
 			}
@@ -531,13 +532,13 @@ namespace BelneVel.TechPackageServices
                     {
                         // alle TPs wurden gelöst
                         this.isInit = false;
-                        // Every package started before gets EnableTPModulProcs with enable false,
+                        // Every package started before gets EnableTPModulProcs with enable true,
                         // and then the list is emptied.
                         foreach (string name in initializedTPs)
                         {
                             // da Core beim Löschen der TPs ModulProcs ausgeschaltet hat,
                             // hier wieder einschalten
-                            this.EnableTPModulProcs(name, false);
+                            this.EnableTPModulProcs(name, true);
                         }
                         initializedTPs.Clear();
                     }
@@ -547,7 +548,7 @@ namespace BelneVel.TechPackageServices
                         this.initializedTPs.Add(tpName);
                         // da Core beim Starten der TPs ModulProcs einschaltet,
                         // hier ausschalten
-                        this.EnableTPModulProcs(tpName, true);
+                        this.EnableTPModulProcs(tpName, false);
                     }
 				}
 
@@ -803,10 +804,12 @@ namespace BelneVel.TechPackageServices
 
 				// A missing TPMP subkey or missing value for the package throws and is swallowed,
 				// so no ModulProc changes.
-				RegistryKey regTPMPNode = this.RegTechPackNode.OpenSubKey("TPMP");
-
-				// entweder nur Namen oder Namen mit Parametern
-				string tpModulProcsString = regTPMPNode.GetValue(tpName).ToString();
+				string tpModulProcsString;
+				using (RegistryKey regTPMPNode = this.RegTechPackNode.OpenSubKey("TPMP"))
+				{
+					// entweder nur Namen oder Namen mit Parametern
+					tpModulProcsString = regTPMPNode.GetValue(tpName).ToString();
+				}
 
 				// The value is a ';'-separated list of "name|number" entries.
 				string[] tpModulProcs = tpModulProcsString.Split(';');

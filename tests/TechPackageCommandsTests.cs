@@ -50,14 +50,14 @@ public class TechPackageCommandsTests
 		Host host = Start();
 		Assert.Equal(new[] { "ARCTECH", "GRIPPER" }, host.TechPackage.Started.OrderBy(name => name));
 		Assert.Equal(new[] { "TPInitializationFailed SPOTTECH" }, Messages(host));
-		Assert.True(host.Model.Commands.Enabled["ARCTECH 2"]);
+		Assert.False(host.Model.Commands.Enabled["ARCTECH 2"]);
 		Assert.Equal("ARCTECH;STANDARD", host.KeyBar.LastRequestedKeyBar);
 		Assert.True(host.KeyBar.Enabled);
 
 		Registry.LocalMachine.OpenSubKey(Root + "\\Technology", true).SetValue("ARCTECH", 0);
 		host.Execute("INLINEFORM 3000");
 		Assert.Equal(new[] { "GRIPPER" }, host.TechPackage.Started);
-		Assert.False(host.Model.Commands.Enabled["ARCTECH 2"]);
+		Assert.True(host.Model.Commands.Enabled["ARCTECH 2"]);
 		Assert.Equal(new[] { "TPInitializationFailed SPOTTECH", "TPInitialized GRIPPER" }, Messages(host).Skip(1).OrderBy(m => m));
 	}
 
