@@ -584,7 +584,7 @@ namespace BelneVel.TechPackageServices
 			{
 				// IDs 0 to 7, 10 and 12 go to the key bar unchanged. Any other ID treats ParamList
 				// as the name of the new status key bar.
-				switch ((int)mp.ProcID)
+				switch (mp.ProcID)
 				{
 					case 0:
 					case 1:
@@ -596,7 +596,7 @@ namespace BelneVel.TechPackageServices
 					case 7:
 					case 10:
 					case 12:
-						keyBar.ModulProc((MODUL_PROC_ID)(int)mp.ProcID, mp.ParamList);
+						keyBar.ModulProc((MODUL_PROC_ID)mp.ProcID, mp.ParamList);
 						break;
 					default:
 						this.CurrentStatusKeyBar = mp.ParamList;

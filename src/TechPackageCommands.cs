@@ -116,12 +116,12 @@ namespace BelneVel.TechPackageServices
 				{
 					return command.Invoke((object[])cmd.Arguments);
 				}
-				else if((int)cmd.Key >= 1000)
+				else if(cmd.Key >= 1000)
 				{
 					command = (CommandItem)commands[TechPackageCommands.TECHPACK_MP.TechPackInvoke];
 					return command.Invoke((object[])cmd.Arguments);
 				}
-				else if((int)cmd.Key < 1000)
+				else if(cmd.Key < 1000)
 				{
 					command = (CommandItem)commands[TechPackageCommands.TECHPACK_MP.CommandReplace];
 					return command.Invoke((object[])cmd.Arguments);
@@ -306,8 +306,8 @@ namespace BelneVel.TechPackageServices
 		{
 			// Mirrors the state as a check mark on both the HMI item 30 and the inline-form
 			// toggle, so both stay in step.
-			krcModel.Commands.CheckModulProc(this, new CheckModulProcEventArgs("HMI", (short)30, (bool)techPack.OnlineOptimization));
-			krcModel.Commands.CheckModulProc(this, new CheckModulProcEventArgs("INLINEFORM", (short)INLINEFORM_MP.ToggleOnlineOpt, (bool)techPack.OnlineOptimization));
+			krcModel.Commands.CheckModulProc(this, new CheckModulProcEventArgs("HMI", 30, techPack.OnlineOptimization));
+			krcModel.Commands.CheckModulProc(this, new CheckModulProcEventArgs("INLINEFORM", (short)INLINEFORM_MP.ToggleOnlineOpt, techPack.OnlineOptimization));
 		}
 		
 
