@@ -223,9 +223,9 @@ namespace BelneVel.TechPackageServices
 			// parse as a short or short.Parse throws.
 			if(techPack != null && arguments.Length >= 2)		// invoke für das Technologiepaket
 			{
-				string tmp = "";
-				if(arguments.Length == 3) tmp = arguments[2].ToString();
-            	techPack.Invoke(new ModulProcIdentifyer(arguments[0].ToString(), short.Parse(arguments[1].ToString()), tmp));
+				string paramList = "";
+				if(arguments.Length == 3) paramList = arguments[2].ToString();
+            	techPack.Invoke(new ModulProcIdentifyer(arguments[0].ToString(), short.Parse(arguments[1].ToString()), paramList));
 			}
 		}		
 
@@ -284,9 +284,9 @@ namespace BelneVel.TechPackageServices
 				VariableInfo vi = (VariableInfo)sender;
 				// Touch-up is enabled only when $MODE_OP reads "#T1" or "#T2"; every other mode
 				// disables it.
-				string tmp = vi.ConvertToString(true);
+				string modeOp = vi.ConvertToString(true);
 				// InlineForm touch up nur im T1- oder T2-Mode möglich
-				krcModel.Commands.EnableModulProc(this, new EnableModulProcEventArgs("INLINEFORM", (short)INLINEFORM_MP.TouchUp, (tmp == "#T1" || tmp == "#T2")));
+				krcModel.Commands.EnableModulProc(this, new EnableModulProcEventArgs("INLINEFORM", (short)INLINEFORM_MP.TouchUp, (modeOp == "#T1" || modeOp == "#T2")));
 			}
 			catch(KRCException)
 			{
