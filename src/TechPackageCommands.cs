@@ -126,8 +126,7 @@ namespace BelneVel.TechPackageServices
 					command = (CommandItem)commands[TechPackageCommands.TECHPACK_MP.CommandReplace];
 					return command.Invoke((object[])cmd.Arguments);
 				}
-				// Reached only if the key does not convert to an int comparison path, since the
-				// two branches above cover every integer.
+				// Never reached, since the two branches above cover every key.
 				return false;
 			}
 		}
